@@ -65,6 +65,7 @@ public class GoatPostProcessing : MonoBehaviour
 
         BloomModel.Settings bloom = postProcessProfile.bloom.settings;
         bloom.bloom.intensity = 0;
+        postProcessProfile.bloom.settings = bloom;
         postProcessProfile.bloom.enabled = false;
     }
 
