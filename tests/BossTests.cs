@@ -9,13 +9,9 @@ public class BossTests : GameTest
     static Projectile NextShot()
     {
         var before = UnityEngine.Object.FindObjectsOfType<Projectile>();
-        while (true)
-        {
-            Run("1");
-            foreach (var shot in UnityEngine.Object.FindObjectsOfType<Projectile>())
-                if (Array.IndexOf(before, shot) < 0)
-                    return shot;
-        }
+        Projectile next = null;
+        RunUntil(() => (next = Array.Find(UnityEngine.Object.FindObjectsOfType<Projectile>(), shot => Array.IndexOf(before, shot) < 0)) != null, "1", 600);
+        return next;
     }
 
     [Fact]

@@ -26,6 +26,14 @@ public abstract class GameTest
         Assert.Empty(Program.Execute(command));
     }
 
+    /// <summary>Runs the command until done holds, failing after most frames.</summary>
+    protected static void RunUntil(System.Func<bool> done, string command = "1", int most = 6000)
+    {
+        for (int frame = 0; frame < most && !done(); ++frame)
+            Run(command);
+        Assert.True(done());
+    }
+
     protected static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
 
     protected static PlayerController Player => Find<PlayerController>();

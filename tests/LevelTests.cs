@@ -43,15 +43,13 @@ public class LevelTests : GameTest
     public void HurryUpPlaysOnceAtTwentySecondsAndTimeOutKillsAndRestarts()
     {
         Play("Level1");
-        while (LastEffect != "hurry-up")
-            Run("1");
+        RunUntil(() => LastEffect == "hurry-up");
         Assert.Equal("20", Manager.timeLeftUI.text);
         Run("1 Jump");
         Run("100");
         Assert.Equal("jump", LastEffect);
 
-        while (Music != "death")
-            Run("1");
+        RunUntil(() => Music == "death");
         Assert.Equal("0", Manager.timeLeftUI.text);
         Run("40");
         Assert.True(PlayerAt.y > 5);
@@ -125,8 +123,7 @@ public class LevelTests : GameTest
     {
         Play("Level1");
         PlacePlayer(38);
-        while (Music != "clear")
-            Run("1 Horizontal=1");
+        RunUntil(() => Music == "clear", "1 Horizontal=1", 100);
         Assert.True(Profile.bloom.enabled);
         Assert.True(Profile.bloom.settings.bloom.intensity > 1.9f);
         Run("40");

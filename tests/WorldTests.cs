@@ -44,13 +44,11 @@ public class WorldTests : GameTest
         Assert.Equal(23, most, 1);
 
         PlacePlayer(17);
-        while (Health == 3)
-            Run("1");
+        RunUntil(() => Health < 3, "1", 300);
         Assert.Equal("damage", LastEffect);
 
         Run("60");
-        while (enemy.transform.position.x - PlayerAt.x > 2.5f || enemy.GetComponent<Rigidbody2D>().velocity.x > 0)
-            Run("1");
+        RunUntil(() => enemy.transform.position.x - PlayerAt.x < 2.5f && enemy.GetComponent<Rigidbody2D>().velocity.x < 0, "1", 500);
         Run("1 Action Horizontal=1");
         Run("3");
         Assert.False(enemy.GetComponent<BoxCollider2D>().enabled);
