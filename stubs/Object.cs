@@ -132,9 +132,9 @@ namespace UnityEngine
 
         static object CloneSerializable(object value)
         {
-            if (value == null || value is Object || !value.GetType().IsClass || !value.GetType().IsDefined(typeof(SerializableAttribute), false))
+            if (value == null || value is Object || value is string || !value.GetType().IsClass || !value.GetType().IsDefined(typeof(SerializableAttribute), false))
                 return value;
-            object copy = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+            object copy = Activator.CreateInstance(value.GetType(), true);
             for (var type = value.GetType(); type != typeof(object); type = type.BaseType)
                 foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     field.SetValue(copy, CloneSerializable(field.GetValue(value)));
