@@ -97,6 +97,16 @@ public class BossTests : GameTest
     }
 
     [Fact]
+    public void ShotsTurnTowardAPlayerOnTheOtherSide()
+    {
+        Play("Level2");
+        PlacePlayer(57);
+        Run("50");
+        PlacePlayer(25);
+        Assert.Equal(new Vector2(-5, 0), NextShot().speed);
+    }
+
+    [Fact]
     public void DashThroughAShotDestroysItAndGivesTheDashBack()
     {
         Play("Level2");
