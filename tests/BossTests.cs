@@ -49,6 +49,9 @@ public class BossTests : GameTest
         Assert.True(Boss.IsDead());
         Assert.Equal("boss-death", LastEffect);
         Assert.NotNull(GameObject.FindGameObjectWithTag(GameUtils.TAG_GOAL));
+
+        PlacePlayer(54);
+        RunUntil(() => Scene == "Title", "1 Horizontal=1", 600);
     }
 
     [Fact]

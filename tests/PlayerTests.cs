@@ -86,6 +86,7 @@ public class PlayerTests : GameTest
         Run("1 Action Horizontal=1");
         Run("20");
         Assert.Equal(15, PlayerAt.x, 2);
+        Assert.Equal(Vector2.zero, PlayerVelocity);
     }
 
     [Fact]
