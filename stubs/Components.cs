@@ -57,10 +57,7 @@ namespace UnityEngine
 
         public Material(Shader shader)
         {
-            this.shader = shader;
         }
-
-        public Shader shader { get; }
 
         public void SetFloat(int nameID, float value)
         {
@@ -109,8 +106,6 @@ namespace UnityEngine
         {
             floats[name] = value;
         }
-
-        public float GetFloat(string name) => floats.TryGetValue(name, out float value) ? value : 0f;
 
         public void SetTrigger(string name)
         {
@@ -186,7 +181,7 @@ namespace UnityEngine
         }
     }
 
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Acceleration }
 
     public class Rigidbody : Component
     {

@@ -34,8 +34,6 @@ namespace UnityEngine
 
         public override int GetHashCode() => base.GetHashCode();
 
-        public override string ToString() => name;
-
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object obj)
         {
@@ -58,8 +56,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            if (original is Component component)
-                return (T)(Object)Instantiate(component.gameObject, parent).GetComponent(component.GetType());
             if (!(original is GameObject source))
             {
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);

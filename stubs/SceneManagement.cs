@@ -9,7 +9,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public string path { get; internal set; }
-        public int buildIndex { get; internal set; }
     }
 
     public static class SceneManager
@@ -31,7 +30,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene()
         {
-            return new Scene { name = scenes[active].name, path = PathOf(active), buildIndex = active };
+            return new Scene { name = scenes[active].name, path = PathOf(active) };
         }
 
         static string PathOf(int index) => "Assets/Scenes/" + scenes[index].name + ".unity";
