@@ -4,7 +4,6 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 /// <summary>
 /// Plays Unity's part: starts at the scene named on the command line (else scene 0), then reads a
