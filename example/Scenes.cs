@@ -63,12 +63,16 @@ public static class Scenes
         return animator;
     }
 
-    static GameObject Button(string name, Transform parent, Action press)
+    static GameObject Ui(string name, Transform parent = null)
     {
-        var button = new GameObject(name, typeof(RectTransform));
-        button.transform.SetParent(parent);
-        Buttons.Add((button, press));
-        return button;
+        var obj = new GameObject(name, typeof(RectTransform));
+        obj.transform.SetParent(parent);
+        return obj;
+    }
+
+    static void Button(string name, Transform parent, Action press)
+    {
+        Buttons.Add((Ui(name, parent), press));
     }
 
     static void Title()
@@ -79,7 +83,7 @@ public static class Scenes
         var controller = Add<TitleScreenController>(title);
         controller.music = Clip("title");
         controller.firstLevel = "Level1";
-        var canvas = new GameObject("Canvas", typeof(RectTransform));
+        var canvas = Ui("Canvas");
         Button("Play", canvas.transform, controller.Play);
         Button("QuitGame", canvas.transform, controller.QuitGame);
     }
@@ -136,19 +140,14 @@ public static class Scenes
         ennemyController.deathSound = Clip("enemy-death");
 
         // UI
-        var canvas = new GameObject("Canvas", typeof(RectTransform));
-        var timer = new GameObject("Timer", typeof(RectTransform));
-        timer.transform.SetParent(canvas.transform);
-        var fade = new GameObject("Fade", typeof(RectTransform));
-        fade.transform.SetParent(canvas.transform);
+        var canvas = Ui("Canvas");
+        var timer = Ui("Timer", canvas.transform);
+        var fade = Ui("Fade", canvas.transform);
         Add<Image>(fade).color = Color.black;
-        var healthPanel = new GameObject("HealthPanel", typeof(RectTransform));
-        healthPanel.transform.SetParent(canvas.transform);
-        var healthIcon = new GameObject("HealthIcon", typeof(RectTransform));
-        healthIcon.transform.SetParent(prefabs.transform);
+        var healthPanel = Ui("HealthPanel", canvas.transform);
+        var healthIcon = Ui("HealthIcon", prefabs.transform);
         Add<Image>(healthIcon);
-        var menu = new GameObject("PauseMenu", typeof(RectTransform));
-        menu.transform.SetParent(canvas.transform);
+        var menu = Ui("PauseMenu", canvas.transform);
 
         var player = Make("Player", 0, 0.5f);
         player.tag = GameUtils.TAG_PLAYER;
