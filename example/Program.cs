@@ -14,11 +14,19 @@ public static class Program
 {
     static readonly HashSet<string> Inputs = new HashSet<string> { "Horizontal", "Vertical", "Run", "Jump", "Action", "Cancel", "UpArrow", "DownArrow" };
 
-    public static void Main(string[] args)
+    static readonly string[] SceneNames = { "Title", "Level1", "Level2", "Wheel" };
+
+    public static int Main(string[] args)
     {
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+        string scene = args.Length > 0 ? args[0] : SceneNames[0];
+        if (System.Array.IndexOf(SceneNames, scene) < 0)
+        {
+            System.Console.Error.WriteLine($"There is no scene '{scene}'; the scenes are {string.Join(", ", SceneNames)}.");
+            return 1;
+        }
         Scenes.Register();
-        Engine.Boot(args.Length > 0 ? args[0] : "Title");
+        Engine.Boot(scene);
         System.Console.WriteLine(Status());
         string line;
         while (!Engine.QuitRequested && (line = System.Console.ReadLine()) != null)
@@ -29,6 +37,7 @@ public static class Program
                 System.Console.WriteLine("unknown word: " + word);
             System.Console.WriteLine(Status());
         }
+        return 0;
     }
 
     /// <summary>Runs one command line and returns the words it did not know.</summary>

@@ -201,7 +201,7 @@ public static class Scenes
             Add<Rigidbody2D>(boss).bodyType = RigidbodyType2D.Kinematic;
             Add<BoxCollider2D>(boss);
             Add<SpriteRenderer>(boss);
-            Animated(boss, 0.5f);
+            Animated(boss, 1);
             var bossController = Add<BossController>(boss);
             bossController.healthPoint = 5;
             bossController.speed = 1;

@@ -31,6 +31,8 @@ public class BossTests : GameTest
         Run("5");
         Assert.True(Boss.transform.position.x < 48);
         Assert.False(Boss.GetComponent<BoxCollider2D>().enabled);
+        Run("100");
+        Assert.Equal(0.5f, PlayerAt.y, 2);
         PlacePlayer(5);
         Run("30");
         Assert.Equal("level", Music);
@@ -38,13 +40,13 @@ public class BossTests : GameTest
         Assert.True(Boss.GetComponent<BoxCollider2D>().enabled);
         Assert.Equal(Color.white, Boss.GetComponent<SpriteRenderer>().color);
         Boss.EnnemyHit();
-        Run("30");
+        Run("60");
         Assert.Equal(new Color(159f / 255f, 0f, 0f), Boss.GetComponent<SpriteRenderer>().color);
 
         for (int hit = 0; hit < 3; ++hit)
         {
             Boss.EnnemyHit();
-            Run("30");
+            Run("60");
         }
         Assert.True(Boss.IsDead());
         Assert.Equal("boss-death", LastEffect);
