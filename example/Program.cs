@@ -14,15 +14,14 @@ public static class Program
 {
     static readonly HashSet<string> Inputs = new HashSet<string> { "Horizontal", "Vertical", "Run", "Jump", "Action", "Cancel", "UpArrow", "DownArrow" };
 
-    static readonly string[] SceneNames = { "Title", "Level1", "Level2", "Wheel" };
-
     public static int Main(string[] args)
     {
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
-        string scene = args.Length > 0 ? args[0] : SceneNames[0];
-        if (System.Array.IndexOf(SceneNames, scene) < 0)
+        string[] names = System.Array.ConvertAll(Scenes.BuildOrder, entry => entry.name);
+        string scene = args.Length > 0 ? args[0] : names[0];
+        if (System.Array.IndexOf(names, scene) < 0)
         {
-            System.Console.Error.WriteLine($"There is no scene '{scene}'; the scenes are {string.Join(", ", SceneNames)}.");
+            System.Console.Error.WriteLine($"There is no scene '{scene}'; the scenes are {string.Join(", ", names)}.");
             return 1;
         }
         Scenes.Register();

@@ -19,12 +19,19 @@ public static class Scenes
     /// <summary>The current scene's buttons and the method each one calls.</summary>
     public static readonly List<(GameObject button, Action press)> Buttons = new List<(GameObject, Action)>();
 
+    /// <summary>Each scene's name and builder, in build order.</summary>
+    public static readonly (string name, Action build)[] BuildOrder =
+    {
+        ("Title", Title),
+        ("Level1", () => Level(false, "Level2")),
+        ("Level2", () => Level(true, "")),
+        ("Wheel", Wheel),
+    };
+
     public static void Register()
     {
-        SceneManager.Register("Title", Title);
-        SceneManager.Register("Level1", () => Level(false, "Level2"));
-        SceneManager.Register("Level2", () => Level(true, ""));
-        SceneManager.Register("Wheel", Wheel);
+        foreach (var (name, build) in BuildOrder)
+            SceneManager.Register(name, build);
     }
 
     static GameObject Make(string name, float x, float y, Transform parent = null, float width = 1, float height = 1)
