@@ -57,6 +57,8 @@ public class BossController : MonoBehaviour, IEnnemy
 
     bool isEnrage;
     bool mustEnrageNextPhase;
+    Color calmProjectileColor1;
+    Color calmProjectileColor2;
 
     void Awake()
     {
@@ -68,6 +70,8 @@ public class BossController : MonoBehaviour, IEnnemy
         
         currentHealthPoint = healthPoint;
         initialPosition = transform.position;
+        calmProjectileColor1 = projectileColor1;
+        calmProjectileColor2 = projectileColor2;
 
         // -1 means no run or pause is active. The first pause check then passes at once, since
         // Time.time + 1 exceeds the pause length.
@@ -161,10 +165,10 @@ public class BossController : MonoBehaviour, IEnnemy
             isEnrage = false;
             mustEnrageNextPhase = false;
             spriteRenderer.color = Color.white;
-            projectileDamage = 1;
+            projectileDamage -= 1;
             projectileSizeMultiplier = 1f;
-            projectileColor1 = new Color(234f / 255, 92f / 255, 0f);
-            projectileColor2 = new Color(249f / 255, 120f / 255, 37f / 255);
+            projectileColor1 = calmProjectileColor1;
+            projectileColor2 = calmProjectileColor2;
         }
 
         // Settings depending on current pattern

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Patrols along one axis at constant speed and reverses when a contact normal points mostly
-/// sideways.
+/// along that axis.
 /// </summary>
 public class EnnemyController : MonoBehaviour, IEnnemy
 {
@@ -140,13 +140,14 @@ public class EnnemyController : MonoBehaviour, IEnnemy
     {
         foreach (var collisionPoint in coll.contacts)
         {
-            // The 0.9 threshold ignores floor and slope contacts. When several contacts match, the
-            // last one decides the direction.
-            if (collisionPoint.normal.x > 0.9)
+            // Only the normal's part along the patrol axis counts, and the 0.9 threshold ignores
+            // slopes. When several contacts match, the last one decides the direction.
+            float normal = verticalMovement ? collisionPoint.normal.y : collisionPoint.normal.x;
+            if (normal > 0.9)
             {
                 movementWay = 1;
             }
-            else if (collisionPoint.normal.x < -0.9)
+            else if (normal < -0.9)
             {
                 movementWay = -1;
             }

@@ -17,7 +17,7 @@ public class GoatPostProcessing : MonoBehaviour
     void Awake()
     {
         PostProcessingBehaviour profileComponent = GetComponent<PostProcessingBehaviour>();
-        if (cloneProfile)
+        if (cloneProfile && profileComponent.profile != null)
         {
             // Work on a copy so runtime edits leave the shared profile asset unchanged.
             postProcessProfile = (PostProcessingProfile)Instantiate(profileComponent.profile);
@@ -49,7 +49,9 @@ public class GoatPostProcessing : MonoBehaviour
         GameEvents.OnPlayerDie -= OnPlayerDie;
         GameEvents.OnLevelClear -= OnLevelClear;
 
-        ResetCameraEffects();
+        // OnEnable turns a component without a profile off, and then there is nothing to reset.
+        if (postProcessProfile != null)
+            ResetCameraEffects();
     }
 
     // Messages handling

@@ -188,6 +188,9 @@ public class PlayerController : MonoBehaviour
         rigid.gravityScale = gravity;
         isDead = false;
         isGravityReversed = false;
+        // A death during a dash leaves it unfinished; ManageDash would otherwise end it from the
+        // old start position.
+        isDashing = false;
 
         platform = null;
         wasOnPlatformLastFrame = false;
@@ -506,7 +509,7 @@ public class PlayerController : MonoBehaviour
             StopCoroutine("DoABarrelRoll");
             // Cancel any barrel roll and re-enable the collider it disabled, so the new dash can
             // hit things.
-            transform.eulerAngles = new Vector3(0, 0, 0);
+            transform.eulerAngles = new Vector3(0, 0, (isGravityReversed) ? 180 : 0);
             
             boxCollider.enabled = true;
             isDashing = true;
@@ -658,9 +661,9 @@ public class PlayerController : MonoBehaviour
         // The collider stays off during the roll so the enemy or projectile just hit cannot hit
         // back at once.
         boxCollider.enabled = false;
-        // Finds how far the sprite is past a full turn, so the roll ends on the next multiple of
-        // 360 degrees at 720 degrees per second.
-        float distFromUpstanding = spriteRenderer.transform.eulerAngles.z;
+        // Finds how far the sprite is past a full turn from its resting angle (180 with gravity
+        // reversed), so the roll ends back at rest at 720 degrees per second.
+        float distFromUpstanding = spriteRenderer.transform.eulerAngles.z - ((isGravityReversed) ? 180 : 0);
         while (distFromUpstanding > 0)
         {
             distFromUpstanding -= 360;
@@ -674,7 +677,7 @@ public class PlayerController : MonoBehaviour
             computedEulerAngles.z = computedEulerAngles.z + 720f * Time.deltaTime;
             spriteRenderer.transform.eulerAngles = computedEulerAngles;
         }
-        computedEulerAngles.z = 0;
+        computedEulerAngles.z = (isGravityReversed) ? 180 : 0;
         spriteRenderer.transform.eulerAngles = computedEulerAngles;
         boxCollider.enabled = true;
     }

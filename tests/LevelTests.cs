@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.PostProcessing;
 using Xunit;
 
 public class LevelTests : GameTest
@@ -200,5 +201,25 @@ public class LevelTests : GameTest
         Run("5");
         Assert.True(Profile.colorGrading.enabled);
         Assert.False(Scenes.Profile.colorGrading.enabled);
+    }
+
+    [Fact]
+    public void CameraEffectsWithoutAProfileTurnThemselvesOffQuietly()
+    {
+        Play("Level1");
+        var errors = new System.IO.StringWriter();
+        var stderr = System.Console.Error;
+        System.Console.SetError(errors);
+        try
+        {
+            var camera = new GameObject("Camera");
+            camera.AddComponent<PostProcessingBehaviour>();
+            Assert.False(camera.AddComponent<GoatPostProcessing>().enabled);
+        }
+        finally
+        {
+            System.Console.SetError(stderr);
+        }
+        Assert.Empty(errors.ToString());
     }
 }

@@ -63,7 +63,7 @@ public class PlayerTests : GameTest
     }
 
     [Fact]
-    public void DashCoversExactlyItsDistanceOnceUntilLandingAndAWallEndsIt()
+    public void DashCoversExactlyItsDistanceOnceUntilLandingAndAWallOrADeathEndsIt()
     {
         Play("Level2");
         Run("2 Action");
@@ -87,6 +87,13 @@ public class PlayerTests : GameTest
         Run("20");
         Assert.Equal(15, PlayerAt.x, 2);
         Assert.Equal(Vector2.zero, PlayerVelocity);
+
+        PlacePlayer(6);
+        Run("1 Action Horizontal=-1");
+        Run("3");
+        Player.PlayerDie();
+        Run("200");
+        Assert.Equal(new Vector3(10, 0.5f, 0), PlayerAt);
     }
 
     [Fact]
@@ -108,6 +115,17 @@ public class PlayerTests : GameTest
         Run("60");
         Assert.Equal(0.5f, PlayerAt.y, 3);
         Assert.Equal(0, Sprite.transform.eulerAngles.z);
+
+        Run("1 Action");
+        Run("30");
+        Player.dashEnabled = true;
+        PlacePlayer(9, 4);
+        Find<EnnemyController>().transform.position = new Vector3(11, 4, 0);
+        Run("1 Action Horizontal=1");
+        Assert.Equal(180, Sprite.transform.eulerAngles.z);
+        Run("40");
+        Assert.Equal("enemy-death", LastEffect);
+        Assert.Equal(180, Sprite.transform.eulerAngles.z);
     }
 
     [Fact]

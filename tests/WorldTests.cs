@@ -29,7 +29,7 @@ public class WorldTests : GameTest
     }
 
     [Fact]
-    public void EnemyPatrolsBetweenWallsHurtsOnContactDiesToADashAndComesBack()
+    public void EnemyPatrolsBetweenWallsOrCeilingAndFloorHurtsOnContactDiesToADashAndComesBack()
     {
         Play("Level2");
         var enemy = Find<EnnemyController>();
@@ -58,6 +58,18 @@ public class WorldTests : GameTest
         Run("150");
         Assert.True(enemy.GetComponent<BoxCollider2D>().enabled);
         Assert.False(enemy.GetComponent<Animator>().GetBool("Dead"));
+
+        enemy.verticalMovement = true;
+        enemy.transform.position = new Vector3(5, 1.5f, 0);
+        least = most = 1.5f;
+        for (int i = 0; i < 75; ++i)
+        {
+            Run("1");
+            least = Mathf.Min(least, enemy.transform.position.y);
+            most = Mathf.Max(most, enemy.transform.position.y);
+        }
+        Assert.Equal(0.5f, least, 1);
+        Assert.Equal(2.5f, most, 1);
     }
 
     [Fact]
