@@ -33,13 +33,20 @@ public class WorldTests : GameTest
     {
         Play("Level2");
         var enemy = Find<EnnemyController>();
-        float least = 20, most = 20;
-        for (int i = 0; i < 300; ++i)
+        // The lowest and highest the enemy gets on one axis over some frames.
+        (float, float) Reach(int frames, System.Func<Vector3, float> axis)
         {
-            Run("1");
-            least = Mathf.Min(least, enemy.transform.position.x);
-            most = Mathf.Max(most, enemy.transform.position.x);
+            float least = axis(enemy.transform.position), most = least;
+            for (int i = 0; i < frames; ++i)
+            {
+                Run("1");
+                least = Mathf.Min(least, axis(enemy.transform.position));
+                most = Mathf.Max(most, axis(enemy.transform.position));
+            }
+            return (least, most);
         }
+
+        var (least, most) = Reach(300, position => position.x);
         Assert.Equal(17, least, 1);
         Assert.Equal(23, most, 1);
 
@@ -61,13 +68,7 @@ public class WorldTests : GameTest
 
         enemy.verticalMovement = true;
         enemy.transform.position = new Vector3(5, 1.5f, 0);
-        least = most = 1.5f;
-        for (int i = 0; i < 75; ++i)
-        {
-            Run("1");
-            least = Mathf.Min(least, enemy.transform.position.y);
-            most = Mathf.Max(most, enemy.transform.position.y);
-        }
+        (least, most) = Reach(75, position => position.y);
         Assert.Equal(0.5f, least, 1);
         Assert.Equal(2.5f, most, 1);
     }
