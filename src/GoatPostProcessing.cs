@@ -20,7 +20,7 @@ public class GoatPostProcessing : MonoBehaviour
         if (cloneProfile && profileComponent.profile != null)
         {
             // Work on a copy so runtime edits leave the shared profile asset unchanged.
-            postProcessProfile = (PostProcessingProfile)Instantiate(profileComponent.profile);
+            postProcessProfile = Instantiate(profileComponent.profile);
             profileComponent.profile = postProcessProfile;
         }
         else
@@ -75,11 +75,11 @@ public class GoatPostProcessing : MonoBehaviour
     {
         // Restart rather than stack runs; stopping by name only works because it was started by
         // name.
-        StopCoroutine("PlayerDieEffetc");
-        StartCoroutine("PlayerDieEffetc");
+        StopCoroutine("PlayerDieEffect");
+        StartCoroutine("PlayerDieEffect");
     }
 
-    IEnumerator PlayerDieEffetc()
+    IEnumerator PlayerDieEffect()
     {
         postProcessProfile.colorGrading.enabled = true;
         yield return null;
