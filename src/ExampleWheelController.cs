@@ -23,10 +23,10 @@ public class ExampleWheelController : MonoBehaviour
 
         // Negated because Up applies torque on negative x. An angular speed of 25 rad/s reaches
         // the 0.25 clamp limit.
-        float i = (-m_Rigidbody.angularVelocity.x) / 100.0f;
+        float motionAmount = (-m_Rigidbody.angularVelocity.x) / 100.0f;
 
         if (motionVectorRenderer)
-            motionVectorRenderer.material.SetFloat(Uniforms._MotionAmount, Mathf.Clamp(i, -0.25f, 0.25f));
+            motionVectorRenderer.material.SetFloat(Uniforms._MotionAmount, Mathf.Clamp(motionAmount, -0.25f, 0.25f));
     }
 
     static class Uniforms
