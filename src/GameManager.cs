@@ -246,9 +246,9 @@ public class GameManager : MonoBehaviour
 
         // Restore platform position
         PlatformMovable[] pMovables = FindObjectsOfType<PlatformMovable>();
-        foreach (PlatformMovable platfom in pMovables)
+        foreach (PlatformMovable platform in pMovables)
         {
-            platfom.ResetPosition();
+            platform.ResetPosition();
         }
 
         // Reset ennemies

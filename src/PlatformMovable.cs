@@ -11,7 +11,7 @@ public class PlatformMovable : MonoBehaviour
     Rigidbody2D rigid;
     Vector2 startPos;
     Vector2 endPos;
-    Vector2 currenMovement;
+    Vector2 currentMovement;
 
     float movementDistance;
 
@@ -32,12 +32,12 @@ public class PlatformMovable : MonoBehaviour
             // direction is kept.
             if (Vector2.Distance(transform.position, startPos) > movementDistance
                 || Mathf.Approximately(Vector2.Distance(transform.position, startPos), movementDistance))
-                currenMovement = startPos - (Vector2)transform.position;
+                currentMovement = startPos - (Vector2)transform.position;
             else if (Vector2.Distance(transform.position, endPos) > movementDistance
                      || Mathf.Approximately(Vector2.Distance(transform.position, endPos), movementDistance))
-                currenMovement = endPos - (Vector2)transform.position;
+                currentMovement = endPos - (Vector2)transform.position;
 
-            rigid.velocity = currenMovement.normalized * speed;
+            rigid.velocity = currentMovement.normalized * speed;
         }
         else
         {
@@ -49,12 +49,12 @@ public class PlatformMovable : MonoBehaviour
     {
         // Reports the intended velocity even while the game is not running and the body is
         // stopped.
-        return currenMovement.normalized * speed;
+        return currentMovement.normalized * speed;
     }
 
     public void ResetPosition()
     {
         transform.position = startPos;
-        currenMovement = endPos - (Vector2)transform.position;
+        currentMovement = endPos - (Vector2)transform.position;
     }
 }
