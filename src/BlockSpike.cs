@@ -14,7 +14,7 @@ public class BlockSpike : MonoBehaviour
     //Inflict damage to the player if he collide the blockspike
     void OnCollisionStay2D(Collision2D coll)
     {
-        if (coll.collider.CompareTag("Player"))
+        if (coll.collider.CompareTag(GameUtils.TAG_PLAYER))
         {
             PlayerController player = coll.collider.GetComponent<PlayerController>();            
 
