@@ -340,9 +340,9 @@ public class BossController : MonoBehaviour, IEnnemy
 
         // Turns the horizontal part toward the player. A purely vertical direction stays
         // unchanged.
-        if ((player.transform.position.x > transform.position.x && projectile.speed.x < 0))
+        if (player.transform.position.x > transform.position.x && projectile.speed.x < 0)
             projectile.speed.x *= -1;
-        else if ((player.transform.position.x < transform.position.x && projectile.speed.x > 0))
+        else if (player.transform.position.x < transform.position.x && projectile.speed.x > 0)
             projectile.speed.x *= -1;
 
         // The projectile's Start reads these values. Setting them right after Instantiate still

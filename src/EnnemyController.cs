@@ -54,7 +54,7 @@ public class EnnemyController : MonoBehaviour, IEnnemy
             }
 
             rigid.velocity = velocity;
-            spriteRenderer.flipX = (GameManager.Instance.GetPlayer().transform.position.x > transform.position.x) ? true : false;
+            spriteRenderer.flipX = GameManager.Instance.GetPlayer().transform.position.x > transform.position.x;
         }
         else
         {
@@ -88,7 +88,7 @@ public class EnnemyController : MonoBehaviour, IEnnemy
         animator.SetBool("Dead", false);
 
         // The sprite faces the player, with flipX set when the player is further right.
-        spriteRenderer.flipX = (GameManager.Instance.GetPlayer().transform.position.x > transform.position.x) ? true : false;
+        spriteRenderer.flipX = GameManager.Instance.GetPlayer().transform.position.x > transform.position.x;
     }
 
     public void EnnemyHit()
